@@ -181,7 +181,7 @@ namespace Descent
                                     // selectedLevel indexes tunnelTexList, so it must stay below
                                     // the number of loaded textures.
                                     texture2D = tunnelTexList[States.selectedLevel];
-                                    States.menuState = States.GAME_MENU_STATE;
+                                    States.menuState = States.MENU_BUTTON_WHILE_GAME;
                                     States.buttonPressed = 0;
                                     musicLoopInst.Volume = 1f*mainMusicVolume;
                                     // Stop followed by Resume restarts the loop from the
@@ -249,7 +249,7 @@ namespace Descent
             Content.RootDirectory = "Content";
             // Start in the menu (appState 2) with the main menu showing.
             States.appState = 2;
-            States.menuState = States.MAIN_MENU_STATE;
+            States.menuState = States.MENU_MAIN;
 
 
             graphics.PreferredBackBufferWidth = 800;
@@ -489,9 +489,9 @@ namespace Descent
             if (States.contentThreadLoaded)
             {
                 States.appState = 1;
-                States.menuState = States.GAME_MENU_STATE;
+                States.menuState = States.MENU_BUTTON_WHILE_GAME;
                 fov = 1;
-                States.gameState = States.NOT_IN_SPECIAL_GAME_PLAY;
+                States.gameState = States.GAME_NORMAL;
                 States.boostArt = true;
                 obstManager.obstAlpha = 1;
                 tunnelSpeed = 0f;
@@ -527,9 +527,9 @@ namespace Descent
             }
             else
             {
-                States.menuState = States.GAME_LOADING;
+                States.menuState = States.MENU_LOADING_WINDOW;
             }
-            States.buttonPressed = States.NOTHING;
+            States.buttonPressed = States.BUTTON_NO_PRESSED;
         }
 
         public void allSoundsPause()
@@ -597,29 +597,29 @@ namespace Descent
             menu.update(touchPos, keyReleased, sfxButton, sfxBostUp, isTrial);
             switch (States.appState)
             {
-                case States.GAME_APP_STATE:
+                case States.APP_STATE_IN_GAME:
                     if (isTrial)
                     {
                         // Trial cutoff: once dist × 100 passes 175, the store prompt is shown and
                         // the tunnel stops.
                         if ((int)(obstManager.dist * 100) > distTialLimit)
                         {
-                            States.menuState = States.GAME_TRIAL_END_MENU_STATE;
+                            States.menuState = States.MENU_GO_TO_MARKETPLACE_WINDOW;
                             tunnelSpeed = 0;
                         }
                     }
                     // The gameplay simulation is frozen while the pause menu, music prompt or
                     // trial-end window is showing.
-                    if (States.menuState != States.GAME_INFO_MENU_STATE && States.menuState != States.GAME_MUSIC_PROMPT && States.menuState != States.GAME_TRIAL_END_MENU_STATE)
+                    if (States.menuState != States.MENU_IN_GAME && States.menuState != States.MENU_MUSIC_PROMPT && States.menuState != States.MENU_GO_TO_MARKETPLACE_WINDOW)
                     {
                         // Checking menuState as well means unlockedLevels is incremented only once
                         // per completed level.
-                        if (ObstLevelManager.checkIfDone() && States.menuState != States.GAME_LEVEL_FINISHED)
+                        if (ObstLevelManager.checkIfDone() && States.menuState != States.MENU_OPEN_LEVEL_WINDOW)
                         {
                             States.unlockedLevels++;
-                            States.menuState = States.GAME_LEVEL_FINISHED;
+                            States.menuState = States.MENU_OPEN_LEVEL_WINDOW;
                         }
-                        if (tunnelSpeed < tunnelSpeedLevel && States.menuState != States.GAME_INFO_MENU_STATE && energy > 0 && States.menuState != States.GAME_LEVEL_FINISHED)
+                        if (tunnelSpeed < tunnelSpeedLevel && States.menuState != States.MENU_IN_GAME && energy > 0 && States.menuState != States.MENU_OPEN_LEVEL_WINDOW)
                         {
                             // The speed ramps by 0.00001 per frame toward tunnelSpeedLevel. At 30
                             // fps, going from 0 to 0.0018 takes 180 frames, about 6 seconds.
@@ -632,9 +632,9 @@ namespace Descent
                         // Out of energy, or level finished: the tunnel coasts to a stop and the
                         // music fades by 0.007 per frame. Below 0.02 the game-over window is
                         // shown, but not when the level was finished.
-                        if (energy <= 0 || States.menuState == States.GAME_LEVEL_FINISHED)
+                        if (energy <= 0 || States.menuState == States.MENU_OPEN_LEVEL_WINDOW)
                         {
-                            if (States.menuState != States.GAME_LEVEL_FINISHED)
+                            if (States.menuState != States.MENU_OPEN_LEVEL_WINDOW)
                             {
                                 energy = 0;
                             }
@@ -652,9 +652,9 @@ namespace Descent
                             {
                                 musicLoopInst.Stop();
                                 musicVolume = 0;
-                                if (States.menuState != States.GAME_LEVEL_FINISHED)
+                                if (States.menuState != States.MENU_OPEN_LEVEL_WINDOW)
                                 {
-                                    States.menuState = States.GAME_NO_ENERGY_END_MENU_STATE;
+                                    States.menuState = States.MENU_IN_GAME_END_GAME;
                                 }
                             }
                             musicLoopInst.Volume = musicVolume*mainMusicVolume;
@@ -680,7 +680,7 @@ namespace Descent
                         }
                         // A hit is ignored while a speed-up or boost is active. Otherwise the
                         // tunnel stops dead and 5 energy is lost.
-                        if (obstManager.checkObstCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY && energy > 0)
+                        if (obstManager.checkObstCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL && energy > 0)
                         {
 
                             tunnelSpeed = 0;
@@ -705,12 +705,12 @@ namespace Descent
                         // level definition enables.
                         if (States.gameMode == 0)
                         {
-                            if (obstManager.checkSpeedUpCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY)
+                            if (obstManager.checkSpeedUpCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL)
                             {
                                 tunnelSpeedUpTimeStart = totalTime;
-                                States.gameState = States.SPEED_UP;
+                                States.gameState = States.GAME_SPEED_UP;
                             }
-                            if (obstManager.checkBoostCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY)
+                            if (obstManager.checkBoostCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL)
                             {
                                 States.boostArt = true;
                             }
@@ -721,21 +721,21 @@ namespace Descent
                             {
                                 ObstLevelManager.levels[States.selectedLevel].collecting++;
                             }
-                            if (ObstLevelManager.levels[States.selectedLevel].speedBoost && obstManager.checkBoostCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY)
+                            if (ObstLevelManager.levels[States.selectedLevel].speedBoost && obstManager.checkBoostCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL)
                             {
                                 States.boostArt = true;
                             }
-                            if (ObstLevelManager.levels[States.selectedLevel].hyperBoost && obstManager.checkSpeedUpCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY)
+                            if (ObstLevelManager.levels[States.selectedLevel].hyperBoost && obstManager.checkSpeedUpCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL)
                             {
                                 tunnelSpeedUpTimeStart = totalTime;
-                                States.gameState = States.SPEED_UP;
+                                States.gameState = States.GAME_SPEED_UP;
                             }
 
                         }
                         // Speed-up has three phases: accelerate and widen the fov while the period
                         // lasts, then narrow the fov and slow down until fov is back to 1, then
                         // snap to the base speed and credit the level goal.
-                        if (States.gameState == States.SPEED_UP)
+                        if (States.gameState == States.GAME_SPEED_UP)
                         {
                             if (tunnelSpeedUpTimeStart + tunnelSpeedUpTimePeriod > totalTime)
                             {
@@ -772,7 +772,7 @@ namespace Descent
                                 tunnelSpeed = tunnelSpeedLevel;
                                 sfxMenu2Inst.Volume = 0f*States.soundsOn;
                                 sfxMenu2Inst.Pause();
-                                States.gameState = States.NOT_IN_SPECIAL_GAME_PLAY;
+                                States.gameState = States.GAME_NORMAL;
                                 if (ObstLevelManager.levels[States.selectedLevel].type == ObstLevelManager.SPEED_UP)
                                 {
                                     ObstLevelManager.levels[States.selectedLevel].collecting++;
@@ -780,10 +780,10 @@ namespace Descent
                             }
                             projection = Matrix.CreatePerspectiveFieldOfView(fov, GraphicsDevice.Viewport.AspectRatio, 0.01f, 250f);
                         }
-                        // BOOST_UP is entered only from the USE_SPEED_UP button. It fades
+                        // GAME_BOOST_UP is entered only from the BUTTON_BOOST button. It fades
                         // obstacles to 0.3 alpha while active and ends only after the speed has
                         // dropped back to the base level.
-                        if (States.gameState == States.BOOST_UP)
+                        if (States.gameState == States.GAME_BOOST_UP)
                         {
                             if (tunnelSpeedUpTimeStart + tunnelBoostTimePeriod > totalTime)
                             {
@@ -820,7 +820,7 @@ namespace Descent
                                 tunnelSpeed = tunnelSpeedLevel;
                                 sfxMenu1Inst.Volume = 0f*States.soundsOn;
                                 sfxMenu1Inst.Pause();
-                                States.gameState = States.NOT_IN_SPECIAL_GAME_PLAY;
+                                States.gameState = States.GAME_NORMAL;
                                 obstManager.obstAlpha = 1;
                                 if (ObstLevelManager.levels[States.selectedLevel].type == ObstLevelManager.BOOST_UP)
                                 {
@@ -832,7 +832,7 @@ namespace Descent
                     // Touch steering: a held touch more than 250 px left or right of the screen
                     // centre turns the player by moveSpeed each frame. On the 800 px screen those
                     // zones are x < 150 and x > 650.
-                    if (!keyReleased && States.menuState != States.GAME_INFO_MENU_STATE && States.menuState != States.GAME_NO_ENERGY_END_MENU_STATE && States.menuState != States.GAME_MUSIC_PROMPT && States.menuState != States.GAME_LEVEL_FINISHED)
+                    if (!keyReleased && States.menuState != States.MENU_IN_GAME && States.menuState != States.MENU_IN_GAME_END_GAME && States.menuState != States.MENU_MUSIC_PROMPT && States.menuState != States.MENU_OPEN_LEVEL_WINDOW)
                     {
                         Viewport viewport = GraphicsDevice.Viewport;
                         int wh = viewport.Width/2;
@@ -851,57 +851,57 @@ namespace Descent
                     }
                     cameraPosition = CamPosGame;
                     camView = CamViewGame;
-                    if (States.buttonPressed == States.USE_SPEED_UP)
+                    if (States.buttonPressed == States.BUTTON_BOOST)
                     {
-                        if (States.gameState == States.NOT_IN_SPECIAL_GAME_PLAY)
+                        if (States.gameState == States.GAME_NORMAL)
                         {
                         tunnelSpeedUpTimeStart = totalTime;
                         // Boost adds twice the base speed at once, then keeps ramping toward base
                         // plus tunnelBoostUp.
                         tunnelSpeed += tunnelSpeedLevel * 2;
-                        States.gameState = States.BOOST_UP;
+                        States.gameState = States.GAME_BOOST_UP;
                         States.boostArt = false;
                         }
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if (States.buttonPressed == States.PLAY_AGAIN)
+                    if (States.buttonPressed == States.BUTTON_TRY_AGAIN)
                     {
                         startNewGameSet1();
                     }
-                    if (States.buttonPressed == States.PLAY_SELECTED_LEVEL)
+                    if (States.buttonPressed == States.BUTTON_OPEN_LEVEL_NEXT)
                     {
-                        // PLAY_SELECTED_LEVEL moves on to the highest unlocked level, which was
+                        // BUTTON_OPEN_LEVEL_NEXT moves on to the highest unlocked level, which was
                         // just incremented on level finish.
                         States.selectedLevel = States.unlockedLevels;
                         startNewGameSet1();
                     }
-                    if(States.buttonPressed == States.PAUSED)
+                    if(States.buttonPressed == States.BUTTON_MENU_WHILE_GAME)
                     {
-                        // The speed is saved so that PAUSED_RELEASE can restore it exactly.
+                        // The speed is saved so that BUTTON_RESUME can restore it exactly.
                         tempTunnelSpeed = tunnelSpeed;
                         tunnelSpeed = 0;
-                        States.menuState = States.GAME_INFO_MENU_STATE;
-                        States.buttonPressed = States.NOTHING;
+                        States.menuState = States.MENU_IN_GAME;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if(States.buttonPressed == States.PAUSED_RELEASE)
+                    if(States.buttonPressed == States.BUTTON_RESUME)
                     {
                         tunnelSpeed = tempTunnelSpeed;
-                        States.menuState = States.GAME_MENU_STATE;
-                        States.buttonPressed = States.NOTHING;
+                        States.menuState = States.MENU_BUTTON_WHILE_GAME;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
 
-                    if (States.buttonPressed == States.MENU_RETURN)
+                    if (States.buttonPressed == States.BUTTON_QUIT_IN_GAME)
                     {
                         cameraPosition = CamPosMenu;
                         camView = CamViewMenu;
                         tunnelSpeed = tunnelSpeedInMenu;
-                        States.menuState = States.MAIN_MENU_STATE;
+                        States.menuState = States.MENU_MAIN;
                         States.appState = 2;
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if (States.buttonPressed == States.CHG_SOUND_MENU)
+                    if (States.buttonPressed == States.BUTTON_SOUNDS_ON_OFF)
                     {
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                         if (States.soundsOn > 0)
                         {
                             allSoundsPause();
@@ -914,7 +914,7 @@ namespace Descent
                             if (MediaPlayer.State == MediaState.Playing)
                             {
                                 States.menuStateTmp = States.menuState;
-                                States.menuState = States.GAME_MUSIC_PROMPT;
+                                States.menuState = States.MENU_MUSIC_PROMPT;
                             }
                             else
                             {
@@ -925,10 +925,10 @@ namespace Descent
                     }
                     if (States.buttonPressed == 17)
                     {
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                         goDirectlyToMarketplace();
-                        States.menuState = States.MAIN_MENU_STATE;
-                        States.appState = States.SPLASHSCREEN_APP_STATE;
+                        States.menuState = States.MENU_MAIN;
+                        States.appState = States.APP_STATE_IN_MENU;
                     }
                     // Multiplying by soundsOn makes these fades drop to zero at once when sounds
                     // are switched off.
@@ -964,7 +964,7 @@ namespace Descent
                     }
                     break;
 
-                case States.SPLASHSCREEN_APP_STATE:
+                case States.APP_STATE_IN_MENU:
                     
                     projection = Matrix.CreatePerspectiveFieldOfView(1f, GraphicsDevice.Viewport.AspectRatio, 0.01f, 250f);
                     fov = 1;
@@ -995,37 +995,37 @@ namespace Descent
                     }
                     cameraPosition = CamPosMenu;
                     camView = CamViewMenu;
-                    if (States.menuState != States.GAME_INFO_MENU_STATE && States.menuState != States.GAME_MUSIC_PROMPT)
+                    if (States.menuState != States.MENU_IN_GAME && States.menuState != States.MENU_MUSIC_PROMPT)
                     {
                         tunnelSpeed = tunnelSpeedInMenu;
                     }
                     if (States.buttonPressed == 2)
                     {
-                        States.menuState = States.MAIN_MENU_STATE;
-                        States.buttonPressed = States.NOTHING;
+                        States.menuState = States.MENU_MAIN;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
                     if (States.buttonPressed == 3)
                     {
-                        States.menuState = States.INFO_MENU;
-                        States.buttonPressed = States.NOTHING;
+                        States.menuState = States.MENU_INFO;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if (States.buttonPressed == States.PLAY)
+                    if (States.buttonPressed == States.BUTTON_GO_SLIDE)
                     {
-                        States.menuState = States.CHOOSE_LEVEL;
-                        States.buttonPressed = States.NOTHING;
+                        States.menuState = States.MENU_LEVEL_CHOSE_WINDOW;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
                     if (States.buttonPressed == 4)
                     {
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                         this.Exit();
                     }
-                    if (States.buttonPressed == States.START_LEVEL)
+                    if (States.buttonPressed == States.BUTTON_LEVEL_SELECTED)
                     {
                         startNewGameSet1();
                     }
-                    if (States.buttonPressed == States.CHG_SOUND_MENU)
+                    if (States.buttonPressed == States.BUTTON_SOUNDS_ON_OFF)
                     {
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                         if (States.soundsOn > 0)
                         {
                             allSoundsPause();
@@ -1036,7 +1036,7 @@ namespace Descent
                             if (MediaPlayer.State == MediaState.Playing)
                             {
                                 States.menuStateTmp = States.menuState;
-                                States.menuState = States.GAME_MUSIC_PROMPT;
+                                States.menuState = States.MENU_MUSIC_PROMPT;
                             }
                             else
                             {
@@ -1047,7 +1047,7 @@ namespace Descent
                     }
                     if (States.buttonPressed == 10)
                     {
-                        States.buttonPressed = States.NOTHING;
+                        States.buttonPressed = States.BUTTON_NO_PRESSED;
                         goDirectlyToMarketplace();
                     }
                     break;
@@ -1107,31 +1107,31 @@ namespace Descent
 
             switch (States.appState)
             {
-                case States.GAME_APP_STATE:
+                case States.APP_STATE_IN_GAME:
                     obstManager.drawObstaclesAndEnergyAndSpeedUp(view, projection, fogStart, fogEnd, fogColor, playerPos, playerAngle);
                     switch (States.menuState)
                     {
-                        case States.GAME_INFO_MENU_STATE:
+                        case States.MENU_IN_GAME:
                             {
                                 menu.inGameWindow();
                                 break;
                             }
-                        case States.GAME_NO_ENERGY_END_MENU_STATE:
+                        case States.MENU_IN_GAME_END_GAME:
                             {
                                 menu.inGameEndGameWindow(obstManager.dist);
                                 break;
                             }
-                        case States.GAME_MUSIC_PROMPT:
+                        case States.MENU_MUSIC_PROMPT:
                             {
                                 menu.musicBackgroundPrompt();
                                 break;
                             }
-                        case States.GAME_TRIAL_END_MENU_STATE:
+                        case States.MENU_GO_TO_MARKETPLACE_WINDOW:
                             {
                                 menu.goToMarketplaceWindow();
                                 break;
                             }
-                        case States.GAME_LEVEL_FINISHED:
+                        case States.MENU_OPEN_LEVEL_WINDOW:
                             {
                                 menu.levelFinishedWindow();
                                 break;
@@ -1143,40 +1143,40 @@ namespace Descent
                             }
                     }
                     break;
-                case States.SPLASHSCREEN_APP_STATE:
+                case States.APP_STATE_IN_MENU:
                     switch (States.menuState)
                     {
-                        case States.MAIN_MENU_STATE:
+                        case States.MENU_MAIN:
                             {
                                 menu.mainWindow();
                                 break;
                             }
-                        case States.INFO_MENU:
+                        case States.MENU_INFO:
                             {
                                 menu.infoWindow();
                                 break;
                             }
-                        case States.GAME_INFO_MENU_STATE:
+                        case States.MENU_IN_GAME:
                             {
                                 menu.inGameWindow();
                                 break;
                             }
-                        case States.GAME_MUSIC_PROMPT:
+                        case States.MENU_MUSIC_PROMPT:
                             {
                                 menu.musicBackgroundPrompt();
                                 break;
                             }
-                        case States.GAME_LOADING:
+                        case States.MENU_LOADING_WINDOW:
                             {
                                 menu.loadingWindow();
                                 break;
                             }
-                        case States.CHOOSE_LEVEL:
+                        case States.MENU_LEVEL_CHOSE_WINDOW:
                             {
                                 menu.choseLevelWindow();
                                 break;
                             }
-                        case States.OPTIONS_MENU:
+                        case States.MENU_OPTIONS_WINDOW:
                             {
                                 menu.optionsWindow();
                                 break;
@@ -1272,7 +1272,7 @@ namespace Descent
 
             if (accInUse)
             {
-                if (States.appState == States.GAME_APP_STATE && States.menuState == States.GAME_MENU_STATE)
+                if (States.appState == States.APP_STATE_IN_GAME && States.menuState == States.MENU_BUTTON_WHILE_GAME)
                 {
                     float deadZone = 0;
                     Vector3 acc = Accelerometer.GetState().Acceleration;
@@ -1302,7 +1302,7 @@ namespace Descent
                 touchPos = touch[0].Position;
                 keyReleased = false;
             }
-            else if (States.appState == States.SPLASHSCREEN_APP_STATE || States.menuState == States.GAME_INFO_MENU_STATE)
+            else if (States.appState == States.APP_STATE_IN_MENU || States.menuState == States.MENU_IN_GAME)
             {
                 touchPos.X = -1;
                 touchPos.Y = -1;
@@ -1329,47 +1329,47 @@ namespace Descent
                 }
                 switch (States.menuState)
                 {
-                    case States.GAME_INFO_MENU_STATE:
+                    case States.MENU_IN_GAME:
                         {
-                            States.buttonPressed = States.PAUSED_RELEASE;
+                            States.buttonPressed = States.BUTTON_RESUME;
                             break;
                         }
-                    case States.INFO_MENU:
+                    case States.MENU_INFO:
                         {
                             States.buttonPressed = 2;
                             break;
                         }
-                    case States.MAIN_MENU_STATE:
+                    case States.MENU_MAIN:
                         {
                             this.Exit();
                             break;
                         }
-                    case States.GAME_MENU_STATE:
+                    case States.MENU_BUTTON_WHILE_GAME:
                         {
-                            States.buttonPressed = States.PAUSED;
+                            States.buttonPressed = States.BUTTON_MENU_WHILE_GAME;
                             break;
                         }
-                    case States.CHOOSE_LEVEL:
+                    case States.MENU_LEVEL_CHOSE_WINDOW:
                         {
-                            States.menuState = States.MAIN_MENU_STATE;
+                            States.menuState = States.MENU_MAIN;
                             break;
                         }
-                    case States.OPTIONS_MENU:
+                    case States.MENU_OPTIONS_WINDOW:
                         {
-                            States.menuState = States.MAIN_MENU_STATE;
+                            States.menuState = States.MENU_MAIN;
                             break;
                         }
-                    case States.GAME_TRIAL_END_MENU_STATE:
+                    case States.MENU_GO_TO_MARKETPLACE_WINDOW:
                         {
-                            States.menuState = States.MAIN_MENU_STATE;
-                            States.appState = States.SPLASHSCREEN_APP_STATE;
+                            States.menuState = States.MENU_MAIN;
+                            States.appState = States.APP_STATE_IN_MENU;
                             break;
                         }
-                    case States.GAME_LEVEL_FINISHED:
+                    case States.MENU_OPEN_LEVEL_WINDOW:
                         {
-                            States.buttonPressed = States.NOTHING;
-                            States.menuState = States.CHOOSE_LEVEL;
-                            States.appState = States.SPLASHSCREEN_APP_STATE;
+                            States.buttonPressed = States.BUTTON_NO_PRESSED;
+                            States.menuState = States.MENU_LEVEL_CHOSE_WINDOW;
+                            States.appState = States.APP_STATE_IN_MENU;
                             break;
                         }
                 }
