@@ -1,9 +1,11 @@
 extern alias game;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 using Microsoft.Devices.Sensors;
+using Microsoft.Phone.Marketplace;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -79,6 +81,37 @@ namespace Descent.Tests
             if (run.failure != null)
             {
                 throw new Exception("step " + run.step + " failed", run.failure);
+            }
+        }
+
+        /// <summary>Plays as Play does and returns what the game wrote to standard output.</summary>
+        public static string PlayAndRead(Func<GameMain, IEnumerable<Func<bool>>> script)
+        {
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Play(script);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>Plays the full version: the licence is purchased for this game only.</summary>
+        public static void PlayPurchased(Func<GameMain, IEnumerable<Func<bool>>> script)
+        {
+            LicenseInformation.SetPurchasedForTest(true);
+            try
+            {
+                Play(script);
+            }
+            finally
+            {
+                LicenseInformation.SetPurchasedForTest(false);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Devices.Sensors;
-using Microsoft.Phone.Marketplace;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
@@ -94,18 +93,8 @@ namespace Descent.Tests
         [Fact]
         public void OptionsToggleSoundAndVibration()
         {
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Play(game => Options(game));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("Vibration: 150 ms", output.ToString());
+            string output = PlayAndRead(game => Options(game));
+            Assert.Contains("Vibration: 150 ms", output);
         }
 
         static IEnumerable<Func<bool>> Options(GameMain game)
@@ -164,18 +153,8 @@ namespace Descent.Tests
         [Fact]
         public void ARunSpeedsUpDrainsEnergySteersAndMeetsObstaclesAndFuel()
         {
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Play(game => Run(game));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("Vibration: 150 ms", output.ToString());
+            string output = PlayAndRead(game => Run(game));
+            Assert.Contains("Vibration: 150 ms", output);
         }
 
         static IEnumerable<Func<bool>> Run(GameMain game)
@@ -219,7 +198,7 @@ namespace Descent.Tests
             Assert.Subset(new HashSet<int> { ObstManager.OBST_TYPE_ONE, ObstManager.OBST_TYPE_TWO }, patterns);
 
             yield return () => Field<float>(game, "tunnelSpeed") >= 0.0018f;
-            float fuelBefore = 0;
+            float fuelBefore = Field<float>(game, "energy");
             yield return Collect(game, "energyBall", () =>
             {
                 float now = Field<float>(game, "energy");
@@ -335,18 +314,8 @@ namespace Descent.Tests
         [Fact]
         public void TrialEndsPast175MilesAndOffersTheStorePage()
         {
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Play(game => TrialEnd(game));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            string[] lines = output.ToString().Split('\n');
+            string output = PlayAndRead(game => TrialEnd(game));
+            string[] lines = output.Split('\n');
             Assert.Equal(2, Array.FindAll(lines, line => line.StartsWith("Store page")).Length);
         }
 
@@ -377,15 +346,7 @@ namespace Descent.Tests
         [Fact]
         public void GoalPlayFinishesALevelUnlocksTheNextAndGoesOn()
         {
-            LicenseInformation.SetPurchasedForTest(true);
-            try
-            {
-                Play(game => GoalPlay(game));
-            }
-            finally
-            {
-                LicenseInformation.SetPurchasedForTest(false);
-            }
+            PlayPurchased(game => GoalPlay(game));
         }
 
         static IEnumerable<Func<bool>> GoalPlay(GameMain game)

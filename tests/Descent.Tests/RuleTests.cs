@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
-using Microsoft.Phone.Marketplace;
 using Microsoft.Xna.Framework.Audio;
 using Xunit;
 using static Descent.Tests.GameRun;
@@ -62,15 +61,7 @@ namespace Descent.Tests
         [Fact]
         public void TheFullVersionOpensLevelsUpToUnlockedAndGivesOnlyTheHighestAGoal()
         {
-            LicenseInformation.SetPurchasedForTest(true);
-            try
-            {
-                Play(game => FullVersionLevelSelect());
-            }
-            finally
-            {
-                LicenseInformation.SetPurchasedForTest(false);
-            }
+            PlayPurchased(game => FullVersionLevelSelect());
         }
 
         static IEnumerable<Func<bool>> FullVersionLevelSelect()
@@ -97,15 +88,7 @@ namespace Descent.Tests
         [Fact]
         public void EachGoalCountsItsOwnPickup()
         {
-            LicenseInformation.SetPurchasedForTest(true);
-            try
-            {
-                Play(game => Goals(game));
-            }
-            finally
-            {
-                LicenseInformation.SetPurchasedForTest(false);
-            }
+            PlayPurchased(game => Goals(game));
         }
 
         static IEnumerable<Func<bool>> Goals(GameMain game)
