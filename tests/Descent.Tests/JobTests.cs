@@ -235,7 +235,7 @@ namespace Descent.Tests
             Assert.True(Field<float>(game, "fov") <= 1);
             Assert.Equal(0.0018f, Field<float>(game, "tunnelSpeed"));
 
-            // Both pickups together go past the trial's 175 miles; the boost starts afresh.
+            // The pickups together go past the trial's 175 miles, so each starts afresh.
             SetField(obstManager, "dist", 0f);
             Assert.True(States.boostArt);
             yield return Tap(665, 450);
@@ -245,6 +245,7 @@ namespace Descent.Tests
             yield return () => States.gameState == States.GAME_NORMAL;
             Assert.Equal(1f, Field<float>(obstManager, "obstAlpha"));
             Assert.Equal(0.0018f, Field<float>(game, "tunnelSpeed"));
+            SetField(obstManager, "dist", 0f);
             yield return Collect(game, "boostBall", () => States.boostArt);
         }
 
