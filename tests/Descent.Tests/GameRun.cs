@@ -145,8 +145,8 @@ namespace Descent.Tests
         /// <summary>A tap: pressed on the next frame, released on the one after.</summary>
         public static Func<bool> Tap(float x, float y)
         {
-            game::Microsoft.Xna.Framework.Input.Touch.TouchPanel.GiveTouch(TouchLocationState.Pressed, new Vector2(x, y));
-            game::Microsoft.Xna.Framework.Input.Touch.TouchPanel.GiveTouch(TouchLocationState.Released, new Vector2(x, y));
+            Hold(x, y);
+            Release(x, y);
             return Frames(2);
         }
 

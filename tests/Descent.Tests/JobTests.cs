@@ -185,13 +185,12 @@ namespace Descent.Tests
             Release(50, 240);
 
             HashSet<int> patterns = new HashSet<int>();
-            bool hit = false;
             float before = 0;
             yield return () =>
             {
                 patterns.Add(Field<int>(obstManager, "obstType"));
                 float now = Field<float>(game, "energy");
-                hit = now <= before - 5 && Field<float>(game, "tunnelSpeed") == 0;
+                bool hit = now <= before - 5 && Field<float>(game, "tunnelSpeed") == 0;
                 before = now;
                 return hit && patterns.Count > 1;
             };
