@@ -1377,12 +1377,13 @@ namespace Descent
             }
         }
         /// <summary>
-        /// The keyboard is checked as level-triggered, but the gamepad Back button is
-        /// edge-triggered, so holding Back fires only once.
+        /// The keyboard key and the gamepad Back button are both edge-triggered,
+        /// so holding either fires only once.
         /// </summary>
         bool IsPressed(Keys key, Buttons button)
         {
-            return currentKeyboardState.IsKeyDown(key) ||
+            return (currentKeyboardState.IsKeyDown(key) &&
+                    lastKeyboardState.IsKeyUp(key)) ||
                    (currentGamePadState.IsButtonDown(button) &&
                     lastGamePadState.IsButtonUp(button));
         }

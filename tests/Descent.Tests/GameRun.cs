@@ -31,6 +31,7 @@ namespace Descent.Tests
         Func<bool> waitingFor;
         int frames;
         int step;
+        bool finished;
         Exception failure;
 
         static GameRun()
@@ -49,7 +50,8 @@ namespace Descent.Tests
             this.script = script.GetEnumerator();
         }
 
-        public static void Play(Func<GameMain, IEnumerable<Func<bool>>> script, bool keepSaves = false)
+        /// <summary>Fails if the game closes before its script ends, unless the script closes it.</summary>
+        public static void Play(Func<GameMain, IEnumerable<Func<bool>>> script, bool keepSaves = false, bool closes = false)
         {
             foreach (KeyValuePair<FieldInfo, object> field in startStates)
             {
@@ -81,6 +83,10 @@ namespace Descent.Tests
             if (run.failure != null)
             {
                 throw new Exception("step " + run.step + " failed", run.failure);
+            }
+            if (!run.finished && !closes)
+            {
+                throw new Exception("the game closed at step " + run.step + ", before its script ended");
             }
         }
 
@@ -125,6 +131,7 @@ namespace Descent.Tests
                     frames = 0;
                     if (!script.MoveNext())
                     {
+                        finished = true;
                         Game.Exit();
                         return;
                     }
@@ -168,18 +175,21 @@ namespace Descent.Tests
             }
         }
 
-        /// <summary>Escape for one frame: the phone's Back button.</summary>
+        /// <summary>
+        /// The phone's Back button: Escape held for six frames, as a real press is, then up for one.
+        /// </summary>
         public static Func<bool> Back()
         {
             SetKey(Keys.Escape, true);
             int seen = 0;
             return () =>
             {
-                if (seen++ == 1)
+                // The first call comes in the current frame, after the game's own update.
+                if (++seen == 7)
                 {
                     SetKey(Keys.Escape, false);
                 }
-                return seen > 1;
+                return seen > 7;
             };
         }
 

@@ -33,8 +33,8 @@ namespace Descent.Tests
         [Fact]
         public void SettingsAreWrittenAtExitAndReadAtTheNextStart()
         {
-            Play(game => ChangeSettingsAndQuit());
-            Play(game => CheckSettingsAndEscape(), keepSaves: true);
+            Play(game => ChangeSettingsAndQuit(), closes: true);
+            Play(game => CheckSettingsAndEscape(), keepSaves: true, closes: true);
             Play(game => CheckSettingsAfterEscape(), keepSaves: true);
         }
 
