@@ -148,9 +148,10 @@ namespace Descent
               // being checked.
               if (this.angleOuter > 179 && this.angleOuter < 180 )
               {
-               // Angles are compared without wrapping, so an inner angle of -10 and a player angle
-               // of 350 do not match.
-               if (playersInnerAnge >= this.angleInner-r && playersInnerAnge <= this.angleInner+r)
+               // Angles are compared round the ring, so an inner angle of -10 and a player angle
+               // of 350 match.
+               float diff = Math.Abs(playersInnerAnge - this.angleInner) % 360;
+               if (diff <= r || diff >= 360 - r)
                {
                    this.inUse = false;
                    this.angleOuter = startAngle;

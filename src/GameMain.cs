@@ -96,7 +96,7 @@ namespace Descent
         
         void service_Deactivated(object sender, DeactivatedEventArgs e)
         {
-            IsolatedStorageFile userstore = IsolatedStorageFile.GetUserStoreForApplication();
+            using (IsolatedStorageFile userstore = IsolatedStorageFile.GetUserStoreForApplication())
             using (IsolatedStorageFileStream isf = userstore.CreateFile(RESUMESAVEFILENAME))
             {
                 if (isf != null)
@@ -406,6 +406,8 @@ namespace Descent
             // obstManager is created here but filled in by the loading thread through init.
             obstManager = new ObstManager();
             loadingThread = new Thread(contentLoadingThread);
+            // A quit while it still loads ends the game without waiting for it.
+            loadingThread.IsBackground = true;
 
             spriteBatch = new SpriteBatch(GraphicsDevice);
             spriteFont = Content.Load<SpriteFont>("fontTexture");
@@ -468,13 +470,19 @@ namespace Descent
         {
             sfxMenu1Inst.Stop();
             sfxMenu2Inst.Stop();
-            musicLoopInst.Stop();
+            if (musicLoopInst != null)
+            {
+                musicLoopInst.Stop();
+            }
 
             sfxButton.Dispose();
             sfxEnergy.Clear();
             sfxMenu1Inst.Dispose();
             sfxMenu2Inst.Dispose();
-            musicLoopInst.Dispose();
+            if (musicLoopInst != null)
+            {
+                musicLoopInst.Dispose();
+            }
 
             tunnel.Dispose();
         }
@@ -536,7 +544,11 @@ namespace Descent
         {
             sfxMenu1Inst.Pause();
             sfxMenu2Inst.Pause();
-            musicLoopInst.Pause();
+            // The music loop only exists once the loading thread has made it.
+            if (musicLoopInst != null)
+            {
+                musicLoopInst.Pause();
+            }
         }
 
         public void allSoundsResume()
@@ -545,8 +557,11 @@ namespace Descent
             sfxMenu2Inst.Resume();
             // Music volume is reset to full, so a fade-out that was in progress is lost.
             musicVolume = 1;
-            musicLoopInst.Volume = musicVolume*mainMusicVolume;
-            musicLoopInst.Resume();
+            if (musicLoopInst != null)
+            {
+                musicLoopInst.Volume = musicVolume*mainMusicVolume;
+                musicLoopInst.Resume();
+            }
         }
 
         /// <summary>
@@ -1073,9 +1088,12 @@ namespace Descent
                 mainMusicVolume = 1;
                 musicVolume = 1;
                 allSoundsResume();
-                musicLoopInst.Volume = 1;
-                musicLoopInst.Stop();
-                musicLoopInst.Play();
+                if (musicLoopInst != null)
+                {
+                    musicLoopInst.Volume = 1;
+                    musicLoopInst.Stop();
+                    musicLoopInst.Play();
+                }
             }
 
             if (States.doFlash)
@@ -1453,6 +1471,7 @@ namespace Descent
                     isf.Write(distbyte, 0, distbyte.Length);
                 }
             }
+            userstore.Dispose();
             base.OnExiting(sender, args);
         }
     }

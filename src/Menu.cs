@@ -504,7 +504,8 @@ namespace Descent
                 States.vibrationFeedback = 1;
             VibrateController.Default.Start(TimeSpan.FromMilliseconds(States.vibrtionTime));
             States.buttonPressed = 0;
-            sfxButton.Play();
+            if (States.soundsOn > 0)
+                sfxButton.Play();
         }
 
         //----------- update and check  touch

@@ -285,7 +285,7 @@ namespace Descent
                 ////changing obstacles period in tunnel (density)
                 if (level > 4 && level < 9)
                 {
-                    onePeriod = 0.02f - ((float)level - 3) * 0.005f;
+                    onePeriod = 0.02f - ((float)level - 3) * 0.003f;
                     twoPeriod = 0.03f - ((float)level - 3) * 0.003f;
                     threePeriod = 0.035f - ((float)level - 3) * 0.003f;
                     fourPeriod = 0.04f - ((float)level - 3) * 0.003f;
@@ -796,9 +796,8 @@ namespace Descent
                                         energyBall.Start((int)totalTime / 2, 1);
                                         rand = new Random((int)(dist * tunnelSpeed * 10000));
                                         // The fuel delay is relative: 580 plus 0 to 219 is
-                                        // compared against artifactStart, which stays 0 after
-                                        // reset. Once totalTime passes about 800, the fuel pickup
-                                        // is rearmed on every spawn where it is free.
+                                        // compared against artifactStart, the time of this start.
+                                        artifactStart = totalTime;
                                         tPeriodArtifactVarry = tPeriodArtifact + rand.Next(220); // tPeriodArtifact used in general
                                     }
 

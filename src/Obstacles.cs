@@ -166,7 +166,9 @@ namespace Descent
                 // speed skips past it.
                 if (this.angleOuter > 179 && this.angleOuter < 180)
                 {
-                    if (playersInnerAnge >= this.angleInner - r && playersInnerAnge <= this.angleInner + r)
+                    // The angles are compared round the ring, so -10 meets 350.
+                    float diff = Math.Abs(playersInnerAnge - this.angleInner) % 360;
+                    if (diff <= r || diff >= 360 - r)
                     {
                         this.reset();
                         return true;

@@ -153,9 +153,9 @@ namespace Descent
             // example incAng 10 gives 91, which becomes 90.
             ind = (int)((incAng+1)*8.3f);
             ind -= ind % 3;
-            // Always draws a fixed 175 triangles starting from the offset, not the full index
-            // count, so ind + 525 must stay within the index buffer.
-            numPrimitives = 175;
+            // Draws 175 triangles starting from the offset, not the full index count, or fewer
+            // where the index buffer ends sooner.
+            numPrimitives = Math.Min(175, (indices.Count - ind) / 3);
 
       
 

@@ -236,8 +236,7 @@ namespace Descent.Tests
             object manager = Field<object>(game, "obstManager");
             return () =>
             {
-                // The hit test doesn't wrap angles: a pickup at -10 is met from 4, inside both.
-                float target = Math.Max(4, Field<float>(Field<object>(manager, pickup), "angleInner"));
+                float target = Field<float>(Field<object>(manager, pickup), "angleInner");
                 float turn = MathHelper.WrapAngle(MathHelper.ToRadians(target - Field<float>(game, "playerAngle")));
                 Accelerometer.TestReading = new Vector3(0, MathHelper.Clamp(MathHelper.ToDegrees(turn) / 18.5f, -0.5f, 0.5f), 0);
                 if (done())

@@ -99,6 +99,12 @@ namespace Descent.Tests
 
         static IEnumerable<Func<bool>> Options(GameMain game)
         {
+            // The main menu's sound icon works while the loading thread has yet to make the music.
+            Assert.False(States.contentThreadLoaded);
+            yield return Tap(670, 380);
+            Assert.Equal(0, States.soundsOn);
+            yield return Tap(670, 380);
+            Assert.Equal(1, States.soundsOn);
             yield return () => States.contentThreadLoaded;
             SoundEffectInstance menuLoop = Field<SoundEffectInstance>(game, "sfxMenu1Inst");
             Assert.Equal(SoundState.Playing, menuLoop.State);
@@ -195,6 +201,23 @@ namespace Descent.Tests
                 return hit && patterns.Count > 1;
             };
             Assert.Subset(new HashSet<int> { ObstManager.OBST_TYPE_ONE, ObstManager.OBST_TYPE_TWO }, patterns);
+
+            // After seven cycles of the patterns the rings come closer, but not on every update.
+            SetField(obstManager, "level", 7);
+            yield return () => Field<int>(obstManager, "level") == 8;
+            float lastStart = Field<float>(obstManager, "obstStart");
+            bool spawnedBefore = false;
+            bool everyUpdate = false;
+            yield return () =>
+            {
+                float start = Field<float>(obstManager, "obstStart");
+                bool spawned = start != lastStart;
+                everyUpdate |= spawned && spawnedBefore;
+                spawnedBefore = spawned;
+                lastStart = start;
+                return Field<int>(obstManager, "obstType") != ObstManager.OBST_TYPE_ONE;
+            };
+            Assert.False(everyUpdate);
 
             yield return () => Field<float>(game, "tunnelSpeed") >= 0.0018f;
             float fuelBefore = Field<float>(game, "energy");

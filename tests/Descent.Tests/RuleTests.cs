@@ -122,6 +122,25 @@ namespace Descent.Tests
         }
 
         [Fact]
+        public void ObstaclesAndPickupsAreMetRoundTheRingAcrossZero()
+        {
+            Obstacles obstacle = new Obstacles();
+            obstacle.Start(-10f, 54.5f, 0, 1, 1, 0);
+            Assert.False(obstacle.checkCollision(180, 16));
+            Assert.True(obstacle.checkCollision(355, 16));
+            Play(game => PickupAcrossZero(game));
+        }
+
+        static IEnumerable<Func<bool>> PickupAcrossZero(GameMain game)
+        {
+            yield return () => States.contentThreadLoaded;
+            EnergyBall ball = Field<EnergyBall>(Field<object>(game, "obstManager"), "energyBall");
+            ball.Start(0, 54.5f);
+            SetField(ball, "angleInner", -10f);
+            Assert.True(ball.checkCollision(355, 18));
+        }
+
+        [Fact]
         public void BackLeavesLevelSelectOptionsAndTheTrialEnd()
         {
             Play(game => BackEverywhere(game));
