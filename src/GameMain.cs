@@ -172,7 +172,7 @@ namespace Descent
                                 States.vibrationFeedback = BitConverter.ToInt32(savebyte, 36);
                                 // Only appState 1 (in game) restores the running game. Any other
                                 // saved state drops back to appState 2, the menu.
-                                if (States.appState == 1)
+                                if (States.appState == States.APP_STATE_IN_GAME)
                                 {
                                     // Reading the panel once here clears any pending touch, and
                                     // keyReleased = true below stops a stale press from steering
@@ -182,7 +182,7 @@ namespace Descent
                                     // the number of loaded textures.
                                     texture2D = tunnelTexList[States.selectedLevel];
                                     States.menuState = States.MENU_BUTTON_WHILE_GAME;
-                                    States.buttonPressed = 0;
+                                    States.buttonPressed = States.BUTTON_NO_PRESSED;
                                     musicLoopInst.Volume = 1f*mainMusicVolume;
                                     // Stop followed by Resume restarts the loop from the
                                     // beginning, because Resume on a stopped instance plays it.
@@ -194,7 +194,7 @@ namespace Descent
                                 }
                                 else
                                 {
-                                    States.appState = 2;
+                                    States.appState = States.APP_STATE_IN_MENU;
                                 }
 
                                 if (States.soundsOn <= 0)
@@ -248,7 +248,7 @@ namespace Descent
             graphics = new GraphicsDeviceManager(this);
             Content.RootDirectory = "Content";
             // Start in the menu (appState 2) with the main menu showing.
-            States.appState = 2;
+            States.appState = States.APP_STATE_IN_MENU;
             States.menuState = States.MENU_MAIN;
 
 
@@ -301,7 +301,7 @@ namespace Descent
                                 States.soundsOn = BitConverter.ToInt32(savebyte, 4);
                                 States.unlockedLevels = BitConverter.ToInt32(savebyte, 8);
                                 States.vibrationFeedback = BitConverter.ToInt32(savebyte, 12);
-                                States.buttonPressed = 0;
+                                States.buttonPressed = States.BUTTON_NO_PRESSED;
                                 // soundsOn is used as a 0/1 multiplier on volumes, so negative
                                 // values are clamped to 0.
                                 if (States.soundsOn <= 0)
@@ -496,7 +496,7 @@ namespace Descent
         {
             if (States.contentThreadLoaded)
             {
-                States.appState = 1;
+                States.appState = States.APP_STATE_IN_GAME;
                 States.menuState = States.MENU_BUTTON_WHILE_GAME;
                 fov = 1;
                 States.gameState = States.GAME_NORMAL;
@@ -518,13 +518,13 @@ namespace Descent
                 texture2D = tunnelTexList[States.selectedLevel];
                 States.infoWindowTime = 0;
                 States.dist = 0;
-                States.gameMode = 0;
+                States.gameMode = States.GAME_MODE_AFAP;
                 ObstLevelManager.resetLevels();
                 // Goal mode (gameMode 1) is used only when playing the highest unlocked level.
                 // Replaying an earlier level is free play (mode 0).
                 if (States.unlockedLevels == States.selectedLevel)
                 {
-                    States.gameMode = 1;
+                    States.gameMode = States.GAME_MODE_STARS_COLLECTING;
                     States.boostArt = false;
                 }
                 // Trial users always get free play, whatever level they chose.
@@ -718,7 +718,7 @@ namespace Descent
 
                         // Free play picks up every boost. Goal mode picks up only the pickups the
                         // level definition enables.
-                        if (States.gameMode == 0)
+                        if (States.gameMode == States.GAME_MODE_AFAP)
                         {
                             if (obstManager.checkSpeedUpCollision(tunnel, obstaclesSpeed, curveAngle, playerAngle, playerPos) && States.gameState == States.GAME_NORMAL)
                             {
@@ -911,7 +911,7 @@ namespace Descent
                         camView = CamViewMenu;
                         tunnelSpeed = tunnelSpeedInMenu;
                         States.menuState = States.MENU_MAIN;
-                        States.appState = 2;
+                        States.appState = States.APP_STATE_IN_MENU;
                         States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
                     if (States.buttonPressed == States.BUTTON_SOUNDS_ON_OFF)
@@ -1014,12 +1014,12 @@ namespace Descent
                     {
                         tunnelSpeed = tunnelSpeedInMenu;
                     }
-                    if (States.buttonPressed == 2)
+                    if (States.buttonPressed == States.BUTTON_BACK_INFO)
                     {
                         States.menuState = States.MENU_MAIN;
                         States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if (States.buttonPressed == 3)
+                    if (States.buttonPressed == States.BUTTON_INFO)
                     {
                         States.menuState = States.MENU_INFO;
                         States.buttonPressed = States.BUTTON_NO_PRESSED;
@@ -1029,7 +1029,7 @@ namespace Descent
                         States.menuState = States.MENU_LEVEL_CHOSE_WINDOW;
                         States.buttonPressed = States.BUTTON_NO_PRESSED;
                     }
-                    if (States.buttonPressed == 4)
+                    if (States.buttonPressed == States.BUTTON_QUIT_MAIN_MENU)
                     {
                         States.buttonPressed = States.BUTTON_NO_PRESSED;
                         this.Exit();
@@ -1070,14 +1070,14 @@ namespace Descent
 
             // Buttons 11 and 12 answer the music prompt from either app state. Both restore the
             // window saved in menuStateTmp.
-            if (States.buttonPressed == 12)
+            if (States.buttonPressed == States.BUTTON_MUSIC_NO)
             {
-                States.buttonPressed = 0;
+                States.buttonPressed = States.BUTTON_NO_PRESSED;
                 States.menuState = States.menuStateTmp;
             }
-            if (States.buttonPressed == 11)
+            if (States.buttonPressed == States.BUTTON_MUSIC_YES)
             {
-                States.buttonPressed = 0;
+                States.buttonPressed = States.BUTTON_NO_PRESSED;
                 States.menuState = States.menuStateTmp;
                 // Accepting game sound stops the user's music before the game music is started.
                 if (MediaPlayer.State == MediaState.Playing || MediaPlayer.State == MediaState.Paused)
@@ -1354,7 +1354,7 @@ namespace Descent
                         }
                     case States.MENU_INFO:
                         {
-                            States.buttonPressed = 2;
+                            States.buttonPressed = States.BUTTON_BACK_INFO;
                             break;
                         }
                     case States.MENU_MAIN:

@@ -260,7 +260,7 @@ namespace Descent
             spriteBatch.Begin();
             // In gameMode 1 the pre-level banner replaces the bars until States.infoWindowTime
             // reaches the maximum. The counter is advanced by update in menu state 4.
-            if (States.gameMode == 1 && States.infoWindowTime < infoWindowTimeMax)
+            if (States.gameMode == States.GAME_MODE_STARS_COLLECTING && States.infoWindowTime < infoWindowTimeMax)
                 preLevelInfoWindow();
             else
             {
@@ -274,9 +274,9 @@ namespace Descent
                 spriteBatch.Draw(lineTex, new Rectangle((int)energyV.X + 2, (int)energyV.Y + 2 + 20, (int)energyScale, 4), energyColor);
                 spriteBatch.DrawString(spriteFont, "miles:    " + (int)(dist * 100), distV, lightBkColor, 0, Vector2.Zero, txtScale, SpriteEffects.None, 1);
 
-                if (States.gameMode == 0)
+                if (States.gameMode == States.GAME_MODE_AFAP)
                 {
-                    if (States.boostArt && States.gameState == 0)
+                    if (States.boostArt && States.gameState == States.GAME_NORMAL)
                     {
                         // The coloured copy jitters by -7 to +6 pixels horizontally and -3 to +2
                         // vertically each frame. A steady dark copy is drawn on top of it.
@@ -295,7 +295,7 @@ namespace Descent
                             lightBkColor, 0, Vector2.Zero, txtScale, SpriteEffects.None, 1);
                     // In level mode the boost label also needs the level's speedBoost flag. In
                     // gameMode 0 only boostArt and gameState 0 are needed.
-                    if (ObstLevelManager.levels[States.selectedLevel].speedBoost && States.boostArt && States.gameState==0)
+                    if (ObstLevelManager.levels[States.selectedLevel].speedBoost && States.boostArt && States.gameState == States.GAME_NORMAL)
                     {
                         spriteBatch.DrawString(spriteFont, "boost !", new Vector2(width - width / 4 - 4 + rand.Next(14) - 7, height - 30 + rand.Next(6) - 3),
                             new Microsoft.Xna.Framework.Color(1.1f, 1.1f, 0.1f, 1), 0, Vector2.Zero, new Vector2(0.65f, 0.65f), SpriteEffects.None, 1);
@@ -503,7 +503,7 @@ namespace Descent
             else
                 States.vibrationFeedback = 1;
             VibrateController.Default.Start(TimeSpan.FromMilliseconds(States.vibrtionTime));
-            States.buttonPressed = 0;
+            States.buttonPressed = States.BUTTON_NO_PRESSED;
             if (States.soundsOn > 0)
                 sfxButton.Play();
         }
@@ -523,12 +523,12 @@ namespace Descent
                 #region  menuStates
                 //------------------game main menu
                 //-----------------  start options info quit----------------
-                case 1:
+                case States.MENU_MAIN:
                     // Touch boxes are 200 pixels wide around midX, wider than the drawn labels.
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY - 50 && touchPos.Y < midY)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 1;//start
+                            States.buttonPressed = States.BUTTON_GO_SLIDE;//start
                             subAlpha = 0;
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
@@ -537,7 +537,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.menuState = 12;//options
+                            States.menuState = States.MENU_OPTIONS_WINDOW;//options
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -546,7 +546,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 3;//info
+                            States.buttonPressed = States.BUTTON_INFO;//info
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -555,7 +555,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 4;//quit
+                            States.buttonPressed = States.BUTTON_QUIT_MAIN_MENU;//quit
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -566,7 +566,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 9;//sound off/on
+                            States.buttonPressed = States.BUTTON_SOUNDS_ON_OFF;//sound off/on
                             sfxButton.Play();
                         }
                     }
@@ -586,12 +586,12 @@ namespace Descent
                     break;
                 //-------------options---vibration feedback true/false
                 //--------sound on/off---------  back
-                case 12:
+                case States.MENU_OPTIONS_WINDOW:
                     if (touchPos.X > midX - 140 - 100 && touchPos.X < midX - 140 && touchPos.Y > midY - 20 && touchPos.Y < midY - 20 + 100)
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 9;
+                            States.buttonPressed = States.BUTTON_SOUNDS_ON_OFF;
                             sfxButton.Play();
                         }
                     }
@@ -605,24 +605,24 @@ namespace Descent
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY + 125 && touchPos.Y < midY + 185)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 2;
+                            States.buttonPressed = States.BUTTON_BACK_INFO;
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
                     break;
                 //-------------info---back
-                case 2:
+                case States.MENU_INFO:
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY + 125 && touchPos.Y < midY + 185)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 2;
+                            States.buttonPressed = States.BUTTON_BACK_INFO;
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
                     break;
 
                 //-------in game----menu / boost
-                case 4:
+                case States.MENU_BUTTON_WHILE_GAME:
                     // Advances the pre-level banner timer once per update, for about 190 updates,
                     // and then it stops at the maximum.
                     if (States.infoWindowTime < infoWindowTimeMax)
@@ -630,7 +630,7 @@ namespace Descent
                     if (touchPos.X > midX - 80 && touchPos.X < midX + 80 && touchPos.Y > height - 65 && touchPos.Y < height)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 6;
+                            States.buttonPressed = States.BUTTON_MENU_WHILE_GAME;
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -641,7 +641,7 @@ namespace Descent
                         {
                             if (States.boostArt)
                             {
-                                States.buttonPressed = 15;
+                                States.buttonPressed = States.BUTTON_BOOST;
                                 if (States.soundsOn > 0)
                                     sfxBostUp.Play();
                             }
@@ -650,11 +650,11 @@ namespace Descent
 
 
                 //-------------in game menu----resume(continue)/  vibrationFeedback / sound off/on/ back to main 
-                case 3:
+                case States.MENU_IN_GAME:
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY && touchPos.Y < midY + 50)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 7;//resume
+                            States.buttonPressed = States.BUTTON_RESUME;//resume
                             if (States.soundsOn > 0)
                             {
                                 sfxButton.Play();
@@ -664,7 +664,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 5;//menu
+                            States.buttonPressed = States.BUTTON_QUIT_IN_GAME;//menu
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -673,7 +673,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 9;//sound off/on
+                            States.buttonPressed = States.BUTTON_SOUNDS_ON_OFF;//sound off/on
                             sfxButton.Play();
                         }
                     }
@@ -690,11 +690,11 @@ namespace Descent
 
                 //------------------end game menu
                 //-----------------  try again / quit----------------
-                case 5:
+                case States.MENU_IN_GAME_END_GAME:
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY + 120 && touchPos.Y < midY + 170)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 5;//menu
+                            States.buttonPressed = States.BUTTON_QUIT_IN_GAME;//menu
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -702,7 +702,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 8;// start new game
+                            States.buttonPressed = States.BUTTON_TRY_AGAIN;// start new game
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -711,11 +711,11 @@ namespace Descent
                     break;//end game
 
                 //-----------------  try again ---end game menu
-                case 6:
+                case States.MENU_MUSIC_PROMPT:
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY && touchPos.Y < midY + 50)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 11;//start 
+                            States.buttonPressed = States.BUTTON_MUSIC_YES;//start 
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -723,7 +723,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 12;//quit --- load menu
+                            States.buttonPressed = States.BUTTON_MUSIC_NO;//quit --- load menu
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -757,11 +757,11 @@ namespace Descent
 
                 //------------------end current level menu
                 //-----------------  try again back
-                case 7:
+                case States.MENU_BACK_BUTTON_PRESSED:
                     if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY && touchPos.Y < midY + 50)
                         if (keyReleased)
                         {
-                            States.buttonPressed = 13;//start new same level game
+                            States.buttonPressed = States.BUTTON_BACK_YES;//start new same level game
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -769,7 +769,7 @@ namespace Descent
                     {
                         if (keyReleased)
                         {
-                            States.buttonPressed = 14;//quit --- load menu
+                            States.buttonPressed = States.BUTTON_BACK_NO;//quit --- load menu
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }
@@ -778,7 +778,7 @@ namespace Descent
 
 
                 //-------------------select level------chose menu - next  prev
-                case 9:
+                case States.MENU_LEVEL_CHOSE_WINDOW:
                     // isSelected makes only the first matching tile count, even if boxes overlap.
                     bool isSelected = false;
                     for (int y = 0; y < row; y++)
@@ -797,14 +797,14 @@ namespace Descent
                                         if (currentIndex == States.ulockedLevelInTrialMode)
                                         {
                                             States.selectedLevel = currentIndex;
-                                            States.buttonPressed = 16;//start
+                                            States.buttonPressed = States.BUTTON_LEVEL_SELECTED;//start
                                             subAlpha = 0;
                                         }
                                     }
                                     else if (States.unlockedLevels >= currentIndex)
                                     {
                                         States.selectedLevel = currentIndex;
-                                        States.buttonPressed = 16;//start
+                                        States.buttonPressed = States.BUTTON_LEVEL_SELECTED;//start
                                         subAlpha = 0;
                                     }
                                     if (States.soundsOn > 0)
@@ -870,23 +870,23 @@ namespace Descent
                     break;//end of select level
 
                 //------------------loading from main to select level
-                case 8:
+                case States.MENU_LOADING_WINDOW:
                     // Stays on the loading screen until the content thread reports that loading is
                     // done, then signals code 16.
                     if (States.contentThreadLoaded)
-                        States.buttonPressed = 16;
+                        States.buttonPressed = States.BUTTON_LEVEL_SELECTED;
                     break;
 
 
                 //------------------level finished menu
-                case 11:
+                case States.MENU_OPEN_LEVEL_WINDOW:
                     // Matches the draw method: "go" is only active while levels remain locked.
                     if (States.unlockedLevels < States.numLevels)
                     {
                         if (touchPos.X > midX - 100 && touchPos.X < midX + 100 && touchPos.Y > midY && touchPos.Y < midY + 50)
                             if (keyReleased)
                             {
-                                States.buttonPressed = 20;
+                                States.buttonPressed = States.BUTTON_OPEN_LEVEL_NEXT;
                                 if (States.soundsOn > 0)
                                     sfxButton.Play();
                             }
@@ -896,9 +896,9 @@ namespace Descent
                         if (keyReleased)
                         {
                             // Back returns straight to the level select screen.
-                            States.buttonPressed = 0;
-                            States.menuState = 9;
-                            States.appState = 2;
+                            States.buttonPressed = States.BUTTON_NO_PRESSED;
+                            States.menuState = States.MENU_LEVEL_CHOSE_WINDOW;
+                            States.appState = States.APP_STATE_IN_MENU;
                             if (States.soundsOn > 0)
                                 sfxButton.Play();
                         }

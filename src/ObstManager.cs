@@ -852,7 +852,7 @@ namespace Descent
 
                 obst.Update(tunnel, obstaclesSpeed, curveAngle, scaleZ, playerPos, playerAngle);
                 
-				if (obst.isInUse() && States.gameState == 0 && obst.checkCollision(playerAngle, 16))
+				if (obst.isInUse() && States.gameState == States.GAME_NORMAL && obst.checkCollision(playerAngle, 16))
 				{
                     
 						// The hit obstacle is freed at once so the same segment cannot register
@@ -992,7 +992,7 @@ namespace Descent
             // In the non-zero mode, star, boost and hyper pickups are drawn only when the selected
             // level enables them. The other mode always draws speed-up and boost and never the
             // star, although all of them can still be collected.
-            if (States.gameMode != 0)
+            if (States.gameMode != States.GAME_MODE_AFAP)
             {
                 if (ObstLevelManager.levels[States.selectedLevel].star)
                 {
