@@ -14,7 +14,7 @@ namespace Descent
 
         const float stopAngle = 191;
         const float startAngle = 125;
-        private float angleOuter = 125;
+        private float angleOuter = startAngle;
         private float angleInner;
         public bool inUse;
 

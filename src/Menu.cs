@@ -18,8 +18,7 @@ namespace Descent
     class Menu
     {
         /// <summary>
-        /// Counts updates for the pre-level banner in gameMode 1. It is also used as the x offset
-        /// of the in-game vibration icon and of its touch box, so changing it moves that icon too.
+        /// Counts updates for the pre-level banner in gameMode 1.
         /// </summary>
         const int infoWindowTimeMax = 190;
         SpriteBatch spriteBatch;
@@ -194,9 +193,9 @@ namespace Descent
             else
                 spriteBatch.Draw(soundOffTex, new Rectangle(width - 130, height - 100, 30, 30), new Microsoft.Xna.Framework.Color(1, 1, 1, 0.09f));
             if (States.vibrationFeedback == 1)
-                spriteBatch.Draw(vibOnTex, new Rectangle(width - infoWindowTimeMax, height - 100, 30, 30), new Microsoft.Xna.Framework.Color(1, 1, 1, 0.09f));
+                spriteBatch.Draw(vibOnTex, new Rectangle(width - 190, height - 100, 30, 30), new Microsoft.Xna.Framework.Color(1, 1, 1, 0.09f));
             else
-                spriteBatch.Draw(vibOffTex, new Rectangle(width - infoWindowTimeMax, height - 100, 30, 30), new Microsoft.Xna.Framework.Color(1, 1, 1, 0.09f));
+                spriteBatch.Draw(vibOffTex, new Rectangle(width - 190, height - 100, 30, 30), new Microsoft.Xna.Framework.Color(1, 1, 1, 0.09f));
             spriteBatch.End();
         }
         //--------------end game window
@@ -677,9 +676,9 @@ namespace Descent
                             sfxButton.Play();
                         }
                     }
-                    // This box matches the vibration icon drawn at width - infoWindowTimeMax in
-                    // the pause window.
-                    if (touchPos.X > width - infoWindowTimeMax - 40 && touchPos.X < width - infoWindowTimeMax + 40 && touchPos.Y > height - 100 - 40 && touchPos.Y < height - 100 + 40)
+                    // This box matches the vibration icon drawn at width - 190 in the pause
+                    // window.
+                    if (touchPos.X > width - 190 - 40 && touchPos.X < width - 190 + 40 && touchPos.Y > height - 100 - 40 && touchPos.Y < height - 100 + 40)
                     {
                         if (keyReleased)
                         {

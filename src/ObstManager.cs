@@ -435,12 +435,10 @@ namespace Descent
                                             tPeriod = twoAndHalfPeriod;
                                             obstList[z].Start((int)totalTime, modelNum, oneScaleX, oneScaleZ, texId);
                                             // The second segment is a quarter turn away from the
-                                            // first. In the wrap branch OBST_NUM (90) is
-                                            // subtracted, so this keeps the quarter-turn spacing
-                                            // only because OBST_NUM happens to equal 90. An angle
-                                            // of exactly 360 is not wrapped.
+                                            // first; past 360 it is placed a quarter turn back
+                                            // instead. An angle of exactly 360 is not wrapped.
                                             oppAngle = (int)(obstList[z].getInnerAngle() + 90);
-                                            if (oppAngle > 360) oppAngle = (int)obstList[z].getInnerAngle() - OBST_NUM;
+                                            if (oppAngle > 360) oppAngle = (int)obstList[z].getInnerAngle() - 90;
 
                                             for (int j = z + 1; j < obstList.Count; j++)
                                             {
@@ -513,11 +511,9 @@ namespace Descent
                                         case OBST_TYPE_THREE_AND_HALF:
                                             tPeriod = threeAndHalfPeriod;
 
-                                            // Offsets of 90 and 180 from the inner angle. endAngle
-                                            // adds OBST_NUM (90) as a quarter turn, so the spacing
-                                            // depends on that constant staying 90.
+                                            // Offsets of 90 and 180 from the inner angle.
                                             startAngle = (int)(obstList[z].getInnerAngle() + 90);
-                                            endAngle = OBST_NUM + startAngle;
+                                            endAngle = 90 + startAngle;
 
                                             obstList[z].Start((int)totalTime, modelNum, oneScaleX, oneScaleZ, texId);
 
@@ -599,11 +595,11 @@ namespace Descent
                                         case OBST_TYPE_FOUR:
                                             tPeriod = fourPeriod;
 
-                                            // Offsets of 90, 180 and 270 degrees, again built from
-                                            // OBST_NUM being 90, so four segments fill the ring.
+                                            // Offsets of 90, 180 and 270 degrees, so four segments
+                                            // fill the ring.
                                             startAngle = (int)(obstList[z].getInnerAngle() + 90);
-                                            int middleAngle = OBST_NUM + startAngle;
-                                            int lastAngle = middleAngle + OBST_NUM;
+                                            int middleAngle = 90 + startAngle;
+                                            int lastAngle = middleAngle + 90;
 
                                             obstList[z].Start((int)totalTime, modelNum, oneScaleX, oneScaleZ, texId);
 

@@ -15,7 +15,7 @@ namespace Descent
     {
         const float stopAngle = 191;
         const float startAngle = 125;
-        private float angleOuter = 125;
+        private float angleOuter = startAngle;
         private float angleInner;
         private bool inUse;
         Random random = new Random(10);
