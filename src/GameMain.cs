@@ -111,21 +111,21 @@ namespace Descent
                     // Energy is truncated to a whole number here, so 57.8 resumes as 57.
                     distbyte = BitConverter.GetBytes((int)(energy));
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.obstType));
+                    distbyte = BitConverter.GetBytes(obstManager.obstType);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.modelNum));
+                    distbyte = BitConverter.GetBytes(obstManager.modelNum);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.appState));
+                    distbyte = BitConverter.GetBytes(States.appState);
                     isf.Write(distbyte, 0, distbyte.Length);
                     distbyte = BitConverter.GetBytes((int)(States.soundsOn));
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.level));
+                    distbyte = BitConverter.GetBytes(obstManager.level);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.selectedLevel));
+                    distbyte = BitConverter.GetBytes(States.selectedLevel);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.unlockedLevels));
+                    distbyte = BitConverter.GetBytes(States.unlockedLevels);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.vibrationFeedback));
+                    distbyte = BitConverter.GetBytes(States.vibrationFeedback);
                     isf.Write(distbyte, 0, distbyte.Length);
                 }
             }
@@ -342,7 +342,6 @@ namespace Descent
         void contentLoadingThread()
         {
             States.contentThreadLoaded = false;
-            long tstart = DateTime.Now.Ticks;
             // Texture 0 ("tunnelTexture2") is already loaded in LoadContent, so this loop starts
             // at 1 and loads tunnelTexture3 upward. That gives one texture per level in total.
             NUM_TUNNEL_TEXTURES = States.numLevels;
@@ -414,7 +413,6 @@ namespace Descent
             loadingScreen();
 
             tunnel = new TunnelGeometry(GraphicsDevice, outerRadius, innerRadius);
-            long tstart = DateTime.Now.Ticks;
             // The capacity uses the default of 10, because NUM_TUNNEL_TEXTURES is only replaced
             // with States.numLevels once the thread runs.
             tunnelTexList = new List<Texture2D>(NUM_TUNNEL_TEXTURES);
@@ -1002,7 +1000,7 @@ namespace Descent
                         {
                             // Once the menu drone reaches its level, it pulses between 0.4 and 0.9
                             // with totalTime.
-                            sfxMenu2Inst.Volume = (0.4f + ((float)Math.Sin((double)(totalTime / 400f)) + 1) / 4) * States.soundsOn;
+                            sfxMenu2Inst.Volume = (0.4f + ((float)Math.Sin(totalTime / 400f) + 1) / 4) * States.soundsOn;
                         }
 
                         sfxMenu1Inst.Resume();
@@ -1439,9 +1437,9 @@ namespace Descent
                     isf.Write(distbyte, 0, distbyte.Length);
                     distbyte = BitConverter.GetBytes((int)(States.soundsOn));
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.unlockedLevels));
+                    distbyte = BitConverter.GetBytes(States.unlockedLevels);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.vibrationFeedback));
+                    distbyte = BitConverter.GetBytes(States.vibrationFeedback);
                     isf.Write(distbyte, 0, distbyte.Length);
                 }
             }
@@ -1453,21 +1451,21 @@ namespace Descent
                     isf.Write(distbyte, 0, distbyte.Length);
                     distbyte = BitConverter.GetBytes((int)(energy));
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.obstType));
+                    distbyte = BitConverter.GetBytes(obstManager.obstType);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.modelNum));
+                    distbyte = BitConverter.GetBytes(obstManager.modelNum);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.appState));
+                    distbyte = BitConverter.GetBytes(States.appState);
                     isf.Write(distbyte, 0, distbyte.Length);
                     distbyte = BitConverter.GetBytes((int)(States.soundsOn));
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(obstManager.level));
+                    distbyte = BitConverter.GetBytes(obstManager.level);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.selectedLevel));
+                    distbyte = BitConverter.GetBytes(States.selectedLevel);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.unlockedLevels));
+                    distbyte = BitConverter.GetBytes(States.unlockedLevels);
                     isf.Write(distbyte, 0, distbyte.Length);
-                    distbyte = BitConverter.GetBytes((int)(States.vibrationFeedback));
+                    distbyte = BitConverter.GetBytes(States.vibrationFeedback);
                     isf.Write(distbyte, 0, distbyte.Length);
                 }
             }

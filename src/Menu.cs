@@ -266,10 +266,10 @@ namespace Descent
                 spriteBatch.DrawString(spriteFont, "speed", speedV, lightBkColor, 0, Vector2.Zero, txtScale, SpriteEffects.None, 1);
                 // Each bar is a dark 64x8 track with a 4-pixel-high fill drawn over it, inset 2
                 // pixels.
-                spriteBatch.Draw(lineTex, new Rectangle((int)speedV.X, (int)speedV.Y + 20, barWidth, (int)8), lightBkColor);
+                spriteBatch.Draw(lineTex, new Rectangle((int)speedV.X, (int)speedV.Y + 20, barWidth, 8), lightBkColor);
                 spriteBatch.Draw(lineTex, new Rectangle((int)speedV.X + 2, (int)speedV.Y + 2 + 20, (int)speedScale, 4), speedColor);
                 spriteBatch.DrawString(spriteFont, "energy", energyV, lightBkColor, 0, Vector2.Zero, txtScale, SpriteEffects.None, 1);
-                spriteBatch.Draw(lineTex, new Rectangle((int)energyV.X, (int)energyV.Y + 20, barWidth, (int)8), lightBkColor);
+                spriteBatch.Draw(lineTex, new Rectangle((int)energyV.X, (int)energyV.Y + 20, barWidth, 8), lightBkColor);
                 spriteBatch.Draw(lineTex, new Rectangle((int)energyV.X + 2, (int)energyV.Y + 2 + 20, (int)energyScale, 4), energyColor);
                 spriteBatch.DrawString(spriteFont, "miles:    " + (int)(dist * 100), distV, lightBkColor, 0, Vector2.Zero, txtScale, SpriteEffects.None, 1);
 

@@ -285,10 +285,10 @@ namespace Descent
                 ////changing obstacles period in tunnel (density)
                 if (level > 4 && level < 9)
                 {
-                    onePeriod = 0.02f - ((float)level - 3) * 0.003f;
-                    twoPeriod = 0.03f - ((float)level - 3) * 0.003f;
-                    threePeriod = 0.035f - ((float)level - 3) * 0.003f;
-                    fourPeriod = 0.04f - ((float)level - 3) * 0.003f;
+                    onePeriod = 0.02f - (level - 3) * 0.003f;
+                    twoPeriod = 0.03f - (level - 3) * 0.003f;
+                    threePeriod = 0.035f - (level - 3) * 0.003f;
+                    fourPeriod = 0.04f - (level - 3) * 0.003f;
                 }
             }
         }
@@ -411,7 +411,7 @@ namespace Descent
                                                     // The companion uses the angle overload of Start and
                                                     // is placed in the next free slot after z, so the
                                                     // pair is spawned as one ring.
-                                                    obstList[j].Start((float)oppAngle, 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(oppAngle, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                     break;
                                                 }
                                             }
@@ -444,7 +444,7 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)oppAngle, 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(oppAngle, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                     break;
                                                 }
                                             }
@@ -480,13 +480,13 @@ namespace Descent
                                                 {
                                                     // The nested search starts after j, so the three
                                                     // segments always sit in increasing slot order.
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(endAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(endAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -521,13 +521,13 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(endAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(endAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -565,13 +565,13 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(endAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(endAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -609,13 +609,13 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(middleAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(middleAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -630,7 +630,7 @@ namespace Descent
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(lastAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(lastAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -668,13 +668,13 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(middleAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(middleAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -683,7 +683,7 @@ namespace Descent
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(lastAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(lastAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -692,7 +692,7 @@ namespace Descent
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(lastAngle2 % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(lastAngle2 % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -730,13 +730,13 @@ namespace Descent
                                             {
                                                 if (!obstList[j].isInUse())
                                                 {
-                                                    obstList[j].Start((float)(startAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                    obstList[j].Start(startAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
 
                                                     for (int j2 = j + 1; j2 < obstList.Count; j2++)
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(middleAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(middleAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -745,7 +745,7 @@ namespace Descent
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(lastAngle % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(lastAngle % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }
@@ -754,7 +754,7 @@ namespace Descent
                                                     {
                                                         if (!obstList[j2].isInUse())
                                                         {
-                                                            obstList[j2].Start((float)(lastAngle2 % 360), 0, modelNum, oneScaleX, oneScaleZ, texId);
+                                                            obstList[j2].Start(lastAngle2 % 360, 0, modelNum, oneScaleX, oneScaleZ, texId);
                                                             break;
                                                         }
                                                     }

@@ -152,8 +152,6 @@ namespace Descent
             this.diameter = diameter;
             this.thickness = thickness;
 
-            Vector2 tx1 = Vector2.Zero;
-
             this.transformPart1 = scale *
 
 
