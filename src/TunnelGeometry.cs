@@ -73,19 +73,17 @@ namespace Descent
                     tx1 = new Vector2(U * j / inSlice + tx, V * i / slice + ty);
                     if (j == 0)
                     {
-                        // The names are swapped: the first variable keeps the position and the
-                        // second keeps the normal, and the seam vertex at line 409 uses them in
-                        // that swapped form on purpose, so that seam vertex gets the first
+                        // Kept for the seam vertex that closes this ring, which gets the first
                         // vertex's position and negated normal.
-                        normalPreviousFirstInner = new Vector3(position1.X, position1.Y, position1.Z);
-                        positionPreviousFirstInner = new Vector3(normal1.X, normal1.Y, normal1.Z);
+                        positionPreviousFirstInner = position1;
+                        normalPreviousFirstInner = normal1;
                     }
 
                     AddVertex(position1, -normal1, tx1);
                     if (j == inSlice - 1)
                     {
                         tx1 = new Vector2(U * 1 + tx, V * i / slice + ty);
-                        AddVertex(normalPreviousFirstInner, -positionPreviousFirstInner, tx1);
+                        AddVertex(positionPreviousFirstInner, -normalPreviousFirstInner, tx1);
                     }
                 }
             }
